@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class AnimationEventsListener : MonoBehaviour
+{
+    public List<String_Event> events = new List<String_Event>();
+
+    public void OnAnimationEvent(string key)
+    {
+        foreach (var e in events)
+        {
+            if (e.key == key)
+            {
+                if (e.actions != null)
+                {
+                    e.actions.Invoke();
+                }
+            }
+        }
+    }
+}
+
+[System.Serializable]
+public class String_Event
+{
+    public string key;
+    public UnityEvent actions;
+}
