@@ -1,0 +1,6 @@
+public enum AudioType
+{
+    UI,
+    Music,
+    World
+}

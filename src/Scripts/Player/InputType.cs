@@ -1,0 +1,5 @@
+public enum InputType
+{
+    Player,
+    UI
+}
