@@ -13,6 +13,7 @@ public static class Level
 {
     public const int PlayerLayer = 3, WalkableLayer = 6, ClimbLayer = 7, ObstacleLayer = 8, RagdollLayer = 9;
     public const float WaterLevelY = -8, SwimLevelY = -8.8f;
+    public static GameObject checkPoint;
     public static readonly string[] Sounds = { "step-1", "step-water-1", "swim-1", "climb-1", "water-jump", "click" };
 
     public static void Register()
@@ -40,7 +41,7 @@ public static class Level
         Box("PondFloor", new Vector3(12, -12, 0), new Vector3(4, 2, 20), WalkableLayer);
         Box("Shore", new Vector3(19, -8.9f, 0), new Vector3(10, 2, 20), WalkableLayer);
 
-        var checkPoint = new GameObject("CheckPoint") { layer = 2 };
+        checkPoint = new GameObject("CheckPoint") { layer = 2 };
         checkPoint.transform.position = new Vector3(-6, 0, 0);
         var trigger = checkPoint.AddComponent<BoxCollider>();
         trigger.center = new Vector3(0, 1, 0);
