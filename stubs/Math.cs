@@ -112,7 +112,6 @@ namespace UnityEngine
         public static Quaternion FromToRotation(Vector3 from, Vector3 to)
         {
             Vector3 a = from.normalized, b = to.normalized; float d = Vector3.Dot(a, b);
-            if (d >= 1 - 1e-6f) return identity;
             if (d <= -1 + 1e-6f) { Vector3 ax = Vector3.Cross(Vector3.right, a); return AngleAxis(180, ax.sqrMagnitude < 1e-6f ? Vector3.Cross(Vector3.up, a) : ax); }
             Vector3 c = Vector3.Cross(a, b); return Normalize(new(c.x, c.y, c.z, 1 + d));
         }
