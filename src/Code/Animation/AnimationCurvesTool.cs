@@ -12,13 +12,26 @@ public class AnimationCurvesTool : MonoBehaviour
     [ContextMenu("GetCurve")]
     public void GetCurve()
     {
-        
+#if UNITY_EDITOR
+        foreach (var binding in UnityEditor.AnimationUtility.GetCurveBindings(clip))
+        {
+            if (binding.propertyName == property)
+            {
+                curve = UnityEditor.AnimationUtility.GetEditorCurve(clip, binding);
+            }
+        }
+#endif
     }
 
     [ContextMenu("ShowProperty")]
     public void ShowProperty()
     {
-        
+#if UNITY_EDITOR
+        foreach (var binding in UnityEditor.AnimationUtility.GetCurveBindings(clip))
+        {
+            Debug.Log(binding.path + " " + binding.propertyName);
+        }
+#endif
     }
 
     [ContextMenu("SaveInList")]

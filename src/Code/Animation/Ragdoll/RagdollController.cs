@@ -84,6 +84,8 @@ public class RagdollController : MonoBehaviour
                 rigidbodies[i].linearDamping = drag;
             }
         }
+        System.Array.Resize(ref bonesRB, number);
+        System.Array.Resize(ref bonesColliders, number);
     }
 
     [ContextMenu("Remove Ragdoll")]
