@@ -35,12 +35,11 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider.transform;
     }
 
     public struct ContactPoint
     {
-        public Vector3 point, normal;
+        public Vector3 normal;
     }
 
     public class Collision
@@ -49,7 +48,6 @@ namespace UnityEngine
         public ContactPoint[] contacts;
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public class Collider : Component
@@ -296,8 +294,8 @@ namespace UnityEngine
             Overlap(pair.a.bounds, pair.b.bounds, Skin, out int axis, out _, out float sign);
             var normal = Vector3.zero;
             normal[axis] = sign;
-            Send(pair.a, "OnCollision" + phase, new Collision { collider = pair.b, contacts = new[] { new ContactPoint { normal = normal, point = pair.a.transform.position } } });
-            Send(pair.b, "OnCollision" + phase, new Collision { collider = pair.a, contacts = new[] { new ContactPoint { normal = -normal, point = pair.b.transform.position } } });
+            Send(pair.a, "OnCollision" + phase, new Collision { collider = pair.b, contacts = new[] { new ContactPoint { normal = normal } } });
+            Send(pair.b, "OnCollision" + phase, new Collision { collider = pair.a, contacts = new[] { new ContactPoint { normal = -normal } } });
         }
 
         static void Send(Collider receiver, string message, object arg)

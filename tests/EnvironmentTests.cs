@@ -46,7 +46,7 @@ public class EnvironmentTests
     {
         Host.Clear();
         var leave = Box("Leaf", Vector3.zero, new Vector3(2, 0.2f, 2)).AddComponent<WaterLeave>();
-        leave.bones = new List<Transform> { Child(leave.transform, Vector3.right * 0.4f), Child(leave.transform, Vector3.left * 0.8f) };
+        leave.bones = new List<Transform> { Child(leave.transform, Vector3.right * 0.4f), Child(leave.transform, -Vector3.right * 0.8f) };
         var body = Box("Player", new Vector3(0.4f, 0.36f, 0), Vector3.one * 0.5f);
         body.tag = tag;
         body.AddComponent<Rigidbody>();
@@ -215,7 +215,7 @@ public class EnvironmentTests
         var trigger = zone.AddComponent<SimplePlayerTrigger>();
         trigger.triggerEnterEvent = Event(() => runs.Add("enter"));
         trigger.triggerExitEvent = Event(() => runs.Add("exit"));
-        var body = Box("Player", Vector3.back * 2, Vector3.one * 0.5f).AddComponent<Rigidbody>();
+        var body = Box("Player", -Vector3.forward * 2, Vector3.one * 0.5f).AddComponent<Rigidbody>();
         body.useGravity = false;
         body.linearVelocity = Vector3.forward * 4;
         World.Run(0.5f);
