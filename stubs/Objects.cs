@@ -127,6 +127,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
+        internal bool Live => enabled && !destroyed && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

@@ -300,9 +300,7 @@ namespace UnityEngine
 
         static void Send(Collider receiver, string message, object arg)
         {
-            if (receiver.destroyed || !receiver.gameObject.activeInHierarchy) return;
-            foreach (var c in receiver.gameObject.components.ToArray())
-                if (c is MonoBehaviour mb && !mb.destroyed) Host.Call(mb, message, arg);
+            if (!receiver.destroyed && receiver.gameObject.activeInHierarchy) receiver.gameObject.SendMessage(message, arg);
         }
     }
 }
