@@ -106,6 +106,7 @@ public class EnvironmentTests
             bone.AddComponent<Joint>();
             bones.Add(ragdoll.headRB = bone.AddComponent<Rigidbody>());
         }
+        Child(root.transform, Vector3.up * 2).gameObject.AddComponent<Rigidbody>();
         ragdoll.AutoSetup();
         ragdoll.DeactivateRagdoll();
         Assert.True(ragdoll.animator.enabled && ragdoll.mainCollider.enabled);
@@ -114,6 +115,8 @@ public class EnvironmentTests
         Assert.False(ragdoll.animator.enabled || ragdoll.mainCollider.enabled || !main.isKinematic);
         Assert.All(bones, b => Assert.True(!b.isKinematic && b.GetComponent<Collider>().enabled && b.gameObject.layer == 9));
         Assert.NotEqual(Vector3.zero, ragdoll.headRB.linearVelocity);
+        ragdoll.DeactivateRagdoll();
+        Assert.False(main.isKinematic);
         ragdoll.RemoveRagdoll();
         Assert.Empty(root.GetComponentsInChildren<Joint>());
         Assert.Equal(new[] { ragdoll.mainCollider }, root.GetComponentsInChildren<Collider>());
@@ -194,10 +197,12 @@ public class EnvironmentTests
         new GameObject("Events").AddComponent<EventsManager>();
         EventSignal open = ScriptableObject.CreateInstance<EventSignal>(), close = ScriptableObject.CreateInstance<EventSignal>();
         var runs = new List<string>();
+        UnityAction once = null;
+        EventsManager.Instance.Add_SLOT(open, once = () => { runs.Add("once"); EventsManager.Instance.Remove_SLOT(open, once); });
         foreach (var (signal, slot) in new[] { (open, "door"), (open, "light"), (close, "close") })
             EventsManager.Instance.Add_SLOT(signal, () => runs.Add(slot));
         EventsManager.Instance.Send_SIGNAL(open);
-        Assert.Equal(new[] { "door", "light" }, runs);
+        Assert.Equal(new[] { "once", "door", "light" }, runs);
     }
 
     [Fact]

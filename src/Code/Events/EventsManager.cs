@@ -50,10 +50,11 @@ public class EventsManager : MonoBehaviour
         {
             return;
         }
-        for (int i = 0; i < slots[signal].Count; i++)
+        List<UnityAction> signalSlots = new List<UnityAction>(slots[signal]);
+        for (int i = 0; i < signalSlots.Count; i++)
         {
-            if (slots[signal][i] != null)
-                slots[signal][i]();
+            if (signalSlots[i] != null)
+                signalSlots[i]();
         }
     }
 

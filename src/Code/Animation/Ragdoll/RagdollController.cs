@@ -17,6 +17,7 @@ public class RagdollController : MonoBehaviour
     {
         animator.enabled = true;
         mainCollider.enabled = true;
+        mainRB.isKinematic = false;
         for (int i = 0; i < bonesRB.Length; i++)
         {
             bonesRB[i].isKinematic = true;
@@ -59,6 +60,7 @@ public class RagdollController : MonoBehaviour
         Rigidbody[] rigidbodies = (animator != null) ? animator.gameObject.GetComponentsInChildren<Rigidbody>() : this.gameObject.GetComponentsInChildren<Rigidbody>();
 
         int number = 0;
+        int colliders = 0;
         // rigidbodies
         bonesRB = new Rigidbody[rigidbodies.Length];
         // colliders
@@ -77,7 +79,7 @@ public class RagdollController : MonoBehaviour
             {
                 if (rigidbodies[i].TryGetComponent<Collider>(out Collider collider))
                 {
-                    bonesColliders[number] = collider;
+                    bonesColliders[colliders++] = collider;
                 }
                 bonesRB[number++] = rigidbodies[i];
                 rigidbodies[i].gameObject.layer = ragdollLayer;
@@ -85,7 +87,7 @@ public class RagdollController : MonoBehaviour
             }
         }
         System.Array.Resize(ref bonesRB, number);
-        System.Array.Resize(ref bonesColliders, number);
+        System.Array.Resize(ref bonesColliders, colliders);
     }
 
     [ContextMenu("Remove Ragdoll")]
