@@ -73,7 +73,7 @@ public class Player : MonoBehaviour
     float sprintCooldown;
 
     float lastY;
-    float ff_timer;
+    float freeFallTimer;
     int jumpState;
     float fallStartY;
     float speed = 1;
@@ -216,9 +216,6 @@ public class Player : MonoBehaviour
         }
         lastY = rb.linearVelocity.y;
 
-        Vector3 spherePosition = new Vector3(transform.position.x,
-            transform.position.y - GroundedOffset, transform.position.z);
-
         RaycastHit hit = new RaycastHit();
         var hasCast = Physics.SphereCast(transform.position + Vector3.up * 0.41f, 0.2f, Vector3.down,
             out hit, 0.3f,walkableLayers);
@@ -228,8 +225,8 @@ public class Player : MonoBehaviour
             switch (jumpState)
             {
                 case 0:
-                    ff_timer += Time.deltaTime;
-                    if (ff_timer < 0.5f)
+                    freeFallTimer += Time.deltaTime;
+                    if (freeFallTimer < 0.5f)
                     {
                         return;
                     }
@@ -261,7 +258,7 @@ public class Player : MonoBehaviour
                         animator.SetBool("jump", false);
                         animator.SetBool("grounded", true);
                         waitGroundedAnimationTimer = 0.25f;
-                        ff_timer = 0;
+                        freeFallTimer = 0;
                         Grounded = true;
                         jumpState = 0;
                         StepSound();
