@@ -48,7 +48,7 @@ public class AudioManager2 : MonoBehaviour
         }
     }
 
-    private float musicChangeControTimer = 5;
+    private float musicChangeControlTimer = 5;
     void Update()
     {
         for (int i = audioSet.Count - 1; i >= 0; i--)
@@ -75,13 +75,13 @@ public class AudioManager2 : MonoBehaviour
             }
         }
 
-        if (musicChangeControTimer > 5)
+        if (musicChangeControlTimer > 5)
         {
-            musicChangeControTimer = 0;
+            musicChangeControlTimer = 0;
             BackgroundMusicControl();
         }
         else
-            musicChangeControTimer += Time.deltaTime;
+            musicChangeControlTimer += Time.deltaTime;
             
     }
 
@@ -143,9 +143,7 @@ public class AudioManager2 : MonoBehaviour
             {
                 if (dataList[j].ID == id)
                 {
-                    AudioData data = dataList[j];
-                    AudioType type = audioSet[i].type;
-                    return PlayAudio(id, type);
+                    return PlayAudio(id, audioSet[i].type);
                 }
             }
             
